@@ -1,0 +1,8 @@
+-- Stand-in server's data, loaded into an in-memory SQLite database at start.
+CREATE TABLE USUARIOS (USUARIO TEXT, CLAVE TEXT);
+INSERT INTO USUARIOS VALUES ('admin', 'admin123');
+CREATE TABLE EMPLEADOS (CODIGO INTEGER PRIMARY KEY, NOMBRE TEXT, CARGO TEXT);
+INSERT INTO EMPLEADOS VALUES (1, 'Ana Torres', 'Analista'), (2, 'Luis Rojas', 'Contador'), (3, 'Marta Gil', 'Gerente');
+CREATE TABLE PROGRAMAS (CODIGO TEXT, RUTA TEXT, SALIDAS INTEGER);
+INSERT INTO PROGRAMAS VALUES ('NM001', 'C:\Nomina\Nomina.exe', 0), ('NM002', 'C:\Nomina\Reportes.exe', 0);
+CREATE TABLE RMT (EMPRESA TEXT, USUARIO TEXT, DATOS TEXT);
