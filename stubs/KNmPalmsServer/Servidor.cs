@@ -103,7 +103,7 @@ namespace KNmPalmsServer
                 }
         }
 
-        static string Tabla(string proveedor) => "\"" + (proveedor ?? "").Replace("\"", "\"\"") + "\"";
+        static string Tabla(string proveedor) => "\"" + proveedor.Replace("\"", "\"\"") + "\"";
 
         static object[] Valores(object valores) => valores == null ? new object[0] : valores as object[] ?? new[] { valores };
 

@@ -118,7 +118,7 @@ namespace KNmPalmsBD.Tests
         }
 
         [Fact]
-        public void Errores_LlegancomoComExceptionYDisposeCierraOAborta()
+        public void Errores_LleganComoComExceptionYDisposeCierraOAborta()
         {
             var palms = Conectado();
             Assert.Contains("no such table", Assert.Throws<COMException>(() => palms.AS_GetParams("NADA", ref owner)).Message);

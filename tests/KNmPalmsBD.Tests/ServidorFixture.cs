@@ -37,7 +37,7 @@ namespace KNmPalmsBD.Tests
 
         public void Dispose()
         {
-            Process.GetProcessById(proceso.Id).Kill();
+            proceso.Kill();
             proceso.WaitForExit();
         }
     }
