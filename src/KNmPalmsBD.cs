@@ -67,8 +67,8 @@ namespace KNmPalmsBD
             Set_Appserver(g_valueA, g_valueB);
 
             int int_err = ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror);
-            // A result of 1 means the replayed login was refused. The retry is abandoned and the
-            // server's text goes to the client.
+            // A result of 1 means the replayed login was refused or did not reach the server. The
+            // retry is abandoned and the error text goes to the client.
             if (int_err == 1)
             {
                 throw new COMException(g_Txterror);
@@ -77,12 +77,13 @@ namespace KNmPalmsBD
 
         /// <summary>
         /// The two values are stored so that InicializaServer can rebuild the channel after a
-        /// failure. Each call replaces the previous channel without closing it.
+        /// failure. Each call aborts the previous channel before replacing it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<ServiceReference.IKNmPalmsWCF>(valueA, valueB).Channel;
         }
 
@@ -423,14 +424,14 @@ namespace KNmPalmsBD
 
                 p_data_out = 0;
                 p_txtError = commException.Message;
-                return 0;
+                return 1;
 
             }
             catch (TimeoutException timeoutException)
             {
                 p_data_out = 0;
                 p_txtError = timeoutException.Message;
-                return 0;
+                return 1;
 
             }
             catch (Exception e)

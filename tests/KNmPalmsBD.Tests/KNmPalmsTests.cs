@@ -115,6 +115,12 @@ namespace KNmPalmsBD.Tests
             palms.ProgramLogin(new object[] { "admin", "mala" }, out _, out _);
             servidor.Reiniciar();
             Assert.Equal("Usuario o clave incorrectos", Assert.Throws<COMException>(() => Empleados(palms)).Message);
+
+            // A replayed login that cannot reach the server stops the retry.
+            palms = Conectado();
+            servidor.Dispose();
+            try { Assert.Contains("Could not connect", Assert.Throws<COMException>(() => Empleados(palms)).Message); }
+            finally { servidor.Iniciar(); }
         }
 
         [Fact]

@@ -22,7 +22,7 @@ namespace KNmPalmsBD.Tests
             Iniciar();
         }
 
-        void Iniciar()
+        public void Iniciar()
         {
             string exe = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/KNmPalmsServer/bin/Debug/net48/KNmPalmsServer.exe");
             proceso = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + Puerto) { RedirectStandardOutput = true });
