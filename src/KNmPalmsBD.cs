@@ -14,7 +14,7 @@ namespace KNmPalmsBD
     [ComVisible(true),Guid("06C2329F-E9EA-4D7E-80C1-B004CC8B76F3")]
     public interface IKNmPalms
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
@@ -45,8 +45,8 @@ namespace KNmPalmsBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// This text is shown to the client whenever a connection loss or timeout is not retried.
         /// </summary>
@@ -64,7 +64,7 @@ namespace KNmPalmsBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             int int_err = ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror);
             // A result of 1 means the replayed login was refused or did not reach the server. The
@@ -79,12 +79,12 @@ namespace KNmPalmsBD
         /// The two values are stored so that InicializaServer can rebuild the channel after a
         /// failure. Each call aborts the previous channel before replacing it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null) ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<ServiceReference.IKNmPalmsWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmPalmsWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
