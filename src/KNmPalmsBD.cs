@@ -95,7 +95,6 @@ namespace KNmPalmsBD
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
 
-            object Data_;
             object ResultDataSet;
             try
             {
@@ -121,8 +120,7 @@ namespace KNmPalmsBD
                 // Only one reconnect and retry is made. If the retry fails too, its exception
                 // leaves this catch as is and the catches below do not wrap it.
                 InicializaServer();
-                Data_ = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                ResultDataSet = Data_;
+                ResultDataSet = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (ResultDataSet == null)
                 {
                     //Para los elementos que no retornen un dataset definir como nulo para no tener
@@ -137,8 +135,7 @@ namespace KNmPalmsBD
                 // A timeout also retries here, so the server may receive the same delta twice if
                 // the first call did finish.
                 InicializaServer();
-                Data_ = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                ResultDataSet = Data_;
+                ResultDataSet = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (ResultDataSet == null)
                 {
                     //Para los elementos que no retornen un dataset definir como nulo para no tener
@@ -168,7 +165,7 @@ namespace KNmPalmsBD
             object[] q;
             // A scalar parameter is wrapped in a one-element array, so the call always sends an
             // array. For example, 5 becomes { 5 }.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 q = (object[])Params;
                 
@@ -176,7 +173,7 @@ namespace KNmPalmsBD
             else
             {
                 q = new object[1];
-                q[0] = (object)Params;
+                q[0] = Params;
               
             }
 
@@ -224,7 +221,6 @@ namespace KNmPalmsBD
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object ReturnData;
             object[] q;
             // These checks run before the try, so a Data value that is neither DBNull nor an
             // object array throws InvalidCastException to the caller unwrapped.
@@ -240,8 +236,7 @@ namespace KNmPalmsBD
 
             try
             {
-                ReturnData = com.AS_DataRequest(ProviderName, q);
-                return ReturnData;
+                return com.AS_DataRequest(ProviderName, q);
             }
             catch(FaultException wcf)
             {
@@ -250,8 +245,7 @@ namespace KNmPalmsBD
             catch (CommunicationException commException)
             {
                 InicializaServer();
-                ReturnData = com.AS_DataRequest(ProviderName, q);
-                return ReturnData;
+                return com.AS_DataRequest(ProviderName, q);
 
             }
             catch (TimeoutException timeoutException)
@@ -271,12 +265,9 @@ namespace KNmPalmsBD
 
         public object AS_GetProviderNames()
         {
-            object ReturnData;
-
             try
             {
-                ReturnData = com.AS_GetProviderNames();
-                return ReturnData;
+                return com.AS_GetProviderNames();
             }
             catch (FaultException wcf)
             {
@@ -285,8 +276,7 @@ namespace KNmPalmsBD
             catch (CommunicationException commException)
             {
                 InicializaServer();
-                ReturnData = com.AS_GetProviderNames();
-                return ReturnData;
+                return com.AS_GetProviderNames();
 
             }
             catch (TimeoutException timeoutException)
@@ -402,16 +392,13 @@ namespace KNmPalmsBD
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
 
-            object[] re;
             int intRes;
             try
             {
                 this.g_data_in = p_data_in;
 
-                re = (object[])p_data_in;
-
                 object[] p_data_out_aux;
-                intRes = com.ProgramLogin(re, out p_data_out_aux, out p_txtError);
+                intRes = com.ProgramLogin((object[])p_data_in, out p_data_out_aux, out p_txtError);
                 p_data_out = p_data_out_aux;
                 return intRes;
             }
@@ -574,9 +561,7 @@ namespace KNmPalmsBD
             try
             {
                 object[] pDataOUTTemp;
-                object[] pArrProgramaTemp;
-                pArrProgramaTemp = (object[])pArrPrograma;
-                com.BuscarPathProgramaArreglo(pArrProgramaTemp, pStParams, pStTipUsua, pStCodUsua, out pDataOUTTemp);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUTTemp);
                 pDataOUT = pDataOUTTemp;
 
             }
@@ -612,9 +597,7 @@ namespace KNmPalmsBD
 
             try
             {
-                object[] pDataINTemp;
-                pDataINTemp = (object[])pDataIN;
-                return com.GenerarRMT(pDataINTemp);
+                return com.GenerarRMT((object[])pDataIN);
 
             }
 
@@ -652,9 +635,7 @@ namespace KNmPalmsBD
 
             try
             {
-                object[] pDataINTemp;
-                pDataINTemp = (object[])pDataIN;
-                com.AsignaEmpresa(pDataINTemp);
+                com.AsignaEmpresa((object[])pDataIN);
 
             }
 
