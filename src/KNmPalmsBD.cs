@@ -8,7 +8,7 @@ using System.Windows;
 
 namespace KNmPalmsBD
 {
-    #region KMdRRHHBD Interface
+    #region IKNmPalms Interface
 
 
     [ComVisible(true),Guid("06C2329F-E9EA-4D7E-80C1-B004CC8B76F3")]
@@ -448,9 +448,9 @@ namespace KNmPalmsBD
             }
             try
             {
-                object[] odf;
-                int ret= com.Generic(aParametrosExec, out odf);
-                pDataOUT = odf;
+                object[] pDataOUTTemp;
+                int ret= com.Generic(aParametrosExec, out pDataOUTTemp);
+                pDataOUT = pDataOUTTemp;
                 return ret;
                 
             }
@@ -672,15 +672,15 @@ namespace KNmPalmsBD
         {
 
             object[] aParametrosExec;
-            object[] ofdR;
+            object[] pDataOUTTemp;
             int ret;
             try
             {
 
                 aParametrosExec = (object[])pDataIN;
 
-               ret =  com.EjecutarSQL(aParametrosExec, out ofdR, out pStError);
-               pDataOUT = ofdR;
+               ret =  com.EjecutarSQL(aParametrosExec, out pDataOUTTemp, out pStError);
+               pDataOUT = pDataOUTTemp;
                return ret;
 
             }
@@ -698,8 +698,8 @@ namespace KNmPalmsBD
                 // have been caught by the general handler on the first attempt.
                 aParametrosExec = (object[])pDataIN;
 
-                ret = com.EjecutarSQL(aParametrosExec, out ofdR, out pStError);
-                pDataOUT = ofdR;
+                ret = com.EjecutarSQL(aParametrosExec, out pDataOUTTemp, out pStError);
+                pDataOUT = pDataOUTTemp;
                 return ret;
 
 
@@ -709,8 +709,8 @@ namespace KNmPalmsBD
                 InicializaServer();
                 aParametrosExec = (object[])pDataIN;
 
-                ret = com.EjecutarSQL(aParametrosExec, out ofdR, out pStError);
-                pDataOUT = ofdR;
+                ret = com.EjecutarSQL(aParametrosExec, out pDataOUTTemp, out pStError);
+                pDataOUT = pDataOUTTemp;
                 return ret;
             }
             catch (Exception e)
