@@ -67,9 +67,7 @@ namespace KNmPalmsServer
         /// <summary>Runs sql with args bound to its ? placeholders; rows as object[], NULL as null.</summary>
         static object[] Run(string sql, params object[] args)
         {
-            int cambiadas;
-            string[] columnas;
-            return Run(sql, args, out cambiadas, out columnas);
+            return Run(sql, args, out _, out _);
         }
 
         static object[] Run(string sql, object[] args, out int cambiadas, out string[] columnas)
@@ -172,9 +170,7 @@ namespace KNmPalmsServer
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             Sesion();
-            int cambiadas;
-            string[] columnas;
-            Run("SELECT * FROM " + Tabla(ProviderName) + " LIMIT 0", new object[0], out cambiadas, out columnas);
+            Run("SELECT * FROM " + Tabla(ProviderName) + " LIMIT 0", new object[0], out _, out string[] columnas);
             return Array.ConvertAll(columnas, c => (object)c);
         }
 
@@ -188,9 +184,7 @@ namespace KNmPalmsServer
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
         {
             Sesion();
-            int cambiadas;
-            string[] columnas;
-            Run(CommandText, Valores(Params), out cambiadas, out columnas);
+            Run(CommandText, Valores(Params), out int cambiadas, out _);
             Params = cambiadas;
         }
 
